@@ -65,6 +65,17 @@ namespace AnimeVisionInstaller.Tests
 		}
 
 		[Fact]
+		public void ProgramZipWithRootFilesAndNoFolderEntriesIsExtracted()
+		{
+			string core = WriteZip("Core.Zip", ("readme.txt", "root"), ("Release/lang/en.txt", "en"));
+
+			ZIP.Extract(core, Install + Sep, true);
+
+			Assert.Equal("root", File.ReadAllText(Path.Combine(Install, "readme.txt")));
+			Assert.Equal("en", File.ReadAllText(Path.Combine(Install, "lang", "en.txt")));
+		}
+
+		[Fact]
 		public void ProgramEntriesOutsideTheInstallFolderAreSkipped()
 		{
 			string core = WriteZip("Core.Zip", ("Release/", null), ("Release/../escaped.txt", "no"),

@@ -8,56 +8,59 @@ namespace AnimeVisionInstaller.Generic
 	{
 		internal static void Extract(string zipFile, string BasePath, bool ExtractPath)
 		{
-			ZipInputStream zip = new ZipInputStream(File.Open(zipFile,FileMode.Open));
-			ZipEntry Entry;
-			while ((Entry = zip.GetNextEntry()) != null)
+			using (ZipInputStream zip = new ZipInputStream(File.Open(zipFile,FileMode.Open)))
 			{
-				if (Entry.IsDirectory)
+				ZipEntry Entry;
+				while ((Entry = zip.GetNextEntry()) != null)
 				{
-					if (ExtractPath && !Directory.Exists(Entry.Name))
+					if (Entry.IsDirectory)
 					{
-						string Name = Entry.Name.Substring(Entry.Name.IndexOf("/"),Entry.Name.Length - Entry.Name.IndexOf("/"));
-						if (IsInsideBase(BasePath, BasePath + Name))
+						if (ExtractPath && !Directory.Exists(Entry.Name))
 						{
-							Directory.CreateDirectory(BasePath + Name);
+							string Name = Entry.Name.Substring(Entry.Name.IndexOf("/") + 1);
+							if (IsInsideBase(BasePath, BasePath + Name))
+							{
+								Directory.CreateDirectory(BasePath + Name);
+							}
 						}
-					}
-				}
-				else
-				{
-					string Target;
-					if (ExtractPath)
-					{
-						string Name = Entry.Name.Substring(Entry.Name.IndexOf("/"),Entry.Name.Length - Entry.Name.IndexOf("/"));
-						Target = BasePath + Name;
 					}
 					else
 					{
-						Target = BasePath + System.IO.Path.GetFileName(Entry.Name);
-					}
-					if (!IsInsideBase(BasePath, Target))
-					{
-						continue;
-					}
-					FileStream File = System.IO.File.Create(Target);
-					long Size = Entry.Size;
-					byte[] Buffer = new byte[Size > 0 ? Size : 4096];
-					while (true)
-					{
-						Size = zip.Read(Buffer, 0, Buffer.Length);
-						if (Size > 0)
+						string Target;
+						if (ExtractPath)
 						{
-							File.Write(Buffer, 0, (int)Size);
+							string Name = Entry.Name.Substring(Entry.Name.IndexOf("/") + 1);
+							Target = BasePath + Name;
 						}
 						else
 						{
-							break;
+							Target = BasePath + System.IO.Path.GetFileName(Entry.Name);
+						}
+						if (!IsInsideBase(BasePath, Target))
+						{
+							continue;
+						}
+						Directory.CreateDirectory(Path.GetDirectoryName(Target));
+						using (FileStream File = System.IO.File.Create(Target))
+						{
+							long Size = Entry.Size;
+							byte[] Buffer = new byte[Size > 0 ? Size : 4096];
+							while (true)
+							{
+								Size = zip.Read(Buffer, 0, Buffer.Length);
+								if (Size > 0)
+								{
+									File.Write(Buffer, 0, (int)Size);
+								}
+								else
+								{
+									break;
+								}
+							}
 						}
 					}
-					File.Close();
 				}
 			}
-			zip.Close();
 		}
 
 		private static bool IsInsideBase(string BasePath, string Target)
