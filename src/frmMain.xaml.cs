@@ -161,18 +161,29 @@ namespace AnimeVisionInstaller
             {
                 txtLog.Text += "Completed Download of the DB files" + Environment.NewLine;
                 txtLog.Text += "Beginning installation procedures for AnimeVision." + Environment.NewLine;
-                if (!Directory.Exists(txtInstallDirectory.Text + "\\DB\\"))
+                try
                 {
-                    Directory.CreateDirectory(txtInstallDirectory.Text + "\\DB\\");
+                    if (!Directory.Exists(txtInstallDirectory.Text + "\\DB\\"))
+                    {
+                        Directory.CreateDirectory(txtInstallDirectory.Text + "\\DB\\");
+                    }
+                    Generic.ZIP.Extract(txtInstallDirectory.Text + "\\DB.Zip", txtInstallDirectory.Text + "\\DB\\", false);
+                    Generic.ZIP.Extract(txtInstallDirectory.Text + "\\Core.Zip", txtInstallDirectory.Text + "\\", true);
+                    File.Delete(txtInstallDirectory.Text + "\\DB.Zip");
+                    File.Delete(txtInstallDirectory.Text + "\\Core.Zip");
+                    txtLog.Text += "Installation of AnimeVision complete! (Remember that you need a functional SQL Server on your machine to use AnimeVision)" + Environment.NewLine;
+                    Updating = false;
+                    Process.Start(txtInstallDirectory.Text + "\\AnimeVision.exe");
+                    Application.Current.Shutdown();
                 }
-                Generic.ZIP.Extract(txtInstallDirectory.Text + "\\DB.Zip", txtInstallDirectory.Text + "\\DB\\", false);
-                Generic.ZIP.Extract(txtInstallDirectory.Text + "\\Core.Zip", txtInstallDirectory.Text + "\\", true);
-                File.Delete(txtInstallDirectory.Text + "\\DB.Zip");
-                File.Delete(txtInstallDirectory.Text + "\\Core.Zip");
-                txtLog.Text += "Installation of AnimeVision complete! (Remember that you need a functional SQL Server on your machine to use AnimeVision)" + Environment.NewLine;
-                Updating = false;
-                Process.Start(txtInstallDirectory.Text + "\\AnimeVision.exe");
-                Application.Current.Shutdown();
+                catch (Exception)
+                {
+                    Updating = false;
+                    Progresso.ToolTip = null;
+                    txtLog.Text += "An error has occured while trying to update." + Environment.NewLine;
+                    cmdInstall.IsEnabled = true;
+                    ControlsEffect(true);
+                }
             }
             else
             {
