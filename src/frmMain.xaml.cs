@@ -135,7 +135,7 @@ namespace AnimeVisionInstaller
                 txtLog.Text += "Completed Download of the Application files" + Environment.NewLine;
                 txtLog.Text += "Starting download of the DB files for Revision " + RevisionDB + Environment.NewLine;
                 WebClient DBClient = new WebClient();
-                if (rdaFull.IsChecked == true && rdaFull.IsChecked != null)
+                if (rdaFull.IsChecked == true)
                 {
                     DBClient.DownloadFileAsync(new Uri(URLDBFULL), txtInstallDirectory.Text + "\\DB.Zip");
                 }
