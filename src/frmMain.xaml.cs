@@ -120,6 +120,14 @@ namespace AnimeVisionInstaller
             rdaFull.IsEnabled = Effect;
             rdaNoImages.IsEnabled = Effect;
         }
+        void InstallFailed()
+        {
+            Updating = false;
+            Progresso.ToolTip = null;
+            txtLog.Text += "An error has occured while trying to update." + Environment.NewLine;
+            cmdInstall.IsEnabled = true;
+            ControlsEffect(true);
+        }
         void CoreProgressChanges(object sender, DownloadProgressChangedEventArgs e)
         {
             Progresso.Minimum = 0;
@@ -148,11 +156,7 @@ namespace AnimeVisionInstaller
             }
             else
             {
-                ControlsEffect(true);
-                Updating = false;
-                Progresso.ToolTip = null;
-                txtLog.Text += "An error has occured while trying to update." + Environment.NewLine;
-                cmdInstall.IsEnabled = true;
+                InstallFailed();
             }
         }
         void DBCompleted(object sender, AsyncCompletedEventArgs e)
@@ -178,20 +182,12 @@ namespace AnimeVisionInstaller
                 }
                 catch (Exception)
                 {
-                    Updating = false;
-                    Progresso.ToolTip = null;
-                    txtLog.Text += "An error has occured while trying to update." + Environment.NewLine;
-                    cmdInstall.IsEnabled = true;
-                    ControlsEffect(true);
+                    InstallFailed();
                 }
             }
             else
             {
-                Updating = false;
-                Progresso.ToolTip = null;
-                txtLog.Text += "An error has occured while trying to update." + Environment.NewLine;
-                cmdInstall.IsEnabled = true;
-                ControlsEffect(true);
+                InstallFailed();
             }
         }
     }
